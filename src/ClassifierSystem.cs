@@ -19,15 +19,6 @@ namespace ClassifierSystems
     public enum ActionSelection { Roullete, Greedy, Tournament, e_Greedy }; // Roullete only for prediction array
 
     /// <summary>
-    /// Classifier System Interface
-    /// </summary>
-    public interface IClassifierSystem
-    {
-        BitArray DetermineAction(BitArray state);
-        void ReceiveReward(double reward);
-    }
-
-    /// <summary>
     /// Classifier System - abstract class, provides basic functionality of classifier systems
     /// (only learning component).
     /// </summary>
