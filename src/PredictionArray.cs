@@ -21,7 +21,7 @@ namespace ClassifierSystems
             {
                 action = null;
                 prediction = 0;
-                // Starts at 1 so the value that BestAction and MaxPayoff start from divides to 0.
+                // Starts at 1 so the value that MaxPayoff starts from divides to 0.
                 fitness = 1; // for decreasing
             }
         }
@@ -113,11 +113,12 @@ namespace ClassifierSystems
             
         }
         /// <summary>
-        /// Throws when no entry beats the starting entry, because that entry has a null action.
+        /// Returns the action with the highest prediction, starting from the first entry, so an
+        /// entry is returned also when every prediction is 0. Throws on an empty array.
         /// </summary>
         public Action BestAction()
         {
-            ActionPrediction BestActPrediction = new ActionPrediction();
+            ActionPrediction BestActPrediction = (ActionPrediction)predictionList[0];
 
             foreach (ActionPrediction actPred in predictionList)
                 if (BestActPrediction.prediction / BestActPrediction.fitness < actPred.prediction / actPred.fitness)

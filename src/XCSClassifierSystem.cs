@@ -384,10 +384,11 @@ namespace ClassifierSystems
         }
 
         /// <summary>
-        /// Starts from a random action, then adjusts it bit by bit against the listed actions. For
-        /// example, with actionSize 2 there are 4 actions. For bit 0 the limit is 2, and for bit 1
-        /// the limit is 1. A bit is flipped when the listed actions already have at least that many
-        /// with its current value.
+        /// Returns a random action that is not in the list, or null when the list holds all
+        /// 1 &lt;&lt; actionSize actions. It starts from a random action and fixes it bit by bit:
+        /// a bit is flipped when the listed actions that share the bits chosen so far already
+        /// fill every action with its current value (2 for bit 0 of a 2-bit action, then 1), and
+        /// only those that share it are kept for the next bit.
         /// </summary>
         private Action AvailableAction(ArrayList actions)
         {
@@ -421,6 +422,11 @@ namespace ClassifierSystems
                     nonMatchActions[i] = false;
                 else if (!nonMatchActions[i] && aOnes >= possibleActions)
                     nonMatchActions[i] = true;
+
+                ArrayList sharing = new ArrayList();
+                foreach (Action a in avActions)
+                    if (a.ToBitArray()[i] == nonMatchActions[i]) sharing.Add(a);
+                avActions = sharing;
             }
 
             return new Action(nonMatchActions);
@@ -613,7 +619,9 @@ namespace ClassifierSystems
                 logLastGAInvocation += ch1.ToString() + " ! F" + '\n';
                 logLastGAInvocation += ch2.ToString() + " ! F" + '\n';
             }
-            
+            // SubsumeGA raises a parent's numerosity directly, so the population is recounted.
+            population.RefreshCounter();
+
             XCSClassifier x2;
             // Two deletions follow the two additions. A rule whose last copy left the population
             // is taken out of every working set.
