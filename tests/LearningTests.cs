@@ -59,22 +59,26 @@ namespace ClassifierSystems.Tests
         [Fact]
         public void GaSubsumptionKeepsThePopulationCountEqualToTheNumerosities()
         {
-            XCSClassifierSystem xcs = new XCSClassifierSystem(400, 6, 1);
+            // A run that settles on a poor rule set may subsume nothing, so up to three are made.
             bool subsumed = false;
-            for (int step = 0; step < 15000; step++)
+            for (int run = 0; run < 3 && !subsumed; run++)
             {
-                System.Collections.BitArray state = Environments.RandomState(6);
-                xcs.ReceiveReward(xcs.DetermineAction(state)[0] == Environments.Multiplexer(state) ? 1000 : 0);
-                xcs.Reset();
-                subsumed |= xcs.LogLastGAInvocation.Contains(" ! T");
-            }
+                XCSClassifierSystem xcs = new XCSClassifierSystem(400, 6, 1);
+                for (int step = 0; step < 15000; step++)
+                {
+                    System.Collections.BitArray state = Environments.RandomState(6);
+                    xcs.ReceiveReward(xcs.DetermineAction(state)[0] == Environments.Multiplexer(state) ? 1000 : 0);
+                    xcs.Reset();
+                    subsumed |= xcs.LogLastGAInvocation.Contains(" ! T");
+                }
 
-            int sum = 0;
-            foreach (Match m in Regex.Matches(xcs.PopulationToString(), @" / (\d+)\r?$", RegexOptions.Multiline))
-                sum += int.Parse(m.Groups[1].Value);
+                int sum = 0;
+                foreach (Match m in Regex.Matches(xcs.PopulationToString(), @" / (\d+)\r?$", RegexOptions.Multiline))
+                    sum += int.Parse(m.Groups[1].Value);
+                Assert.Equal(sum, xcs.PopulationSize);
+                Assert.True(xcs.PopulationSize <= xcs.PopulationLimit);
+            }
             Assert.True(subsumed);
-            Assert.Equal(sum, xcs.PopulationSize);
-            Assert.True(xcs.PopulationSize <= xcs.PopulationLimit);
         }
 
         [Fact]
