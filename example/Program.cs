@@ -28,7 +28,7 @@ namespace Example
         /// Runs one single-step problem a step, alternating explore and exploit steps, and returns
         /// the share of right answers among the exploit steps of the last 1000 steps.
         /// </summary>
-        private static double Train(IClassifierSystem system, Action<CFSWork> setWork, int steps)
+        public static double Train(IClassifierSystem system, Action<CFSWork> setWork, int steps)
         {
             int right = 0, exploits = 0;
             for (int step = 0; step < steps; step++)
@@ -53,7 +53,7 @@ namespace Example
             return exploits == 0 ? 0 : (double)right / exploits;
         }
 
-        private static bool Multiplexer(BitArray state)
+        public static bool Multiplexer(BitArray state)
         {
             int address = (state[0] ? 2 : 0) + (state[1] ? 1 : 0);
             return state[2 + address];

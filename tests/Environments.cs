@@ -29,35 +29,6 @@ namespace ClassifierSystems.Tests
             return state;
         }
 
-        public static bool Multiplexer(BitArray state)
-        {
-            return state[2 + (state[0] ? 2 : 0) + (state[1] ? 1 : 0)];
-        }
-
-        /// <summary>
-        /// Trains on the 6-multiplexer, explore and exploit steps in turn, and returns the share
-        /// of right answers among the exploit steps of the last 1000 steps.
-        /// </summary>
-        public static double MultiplexerAccuracy(IClassifierSystem system, Action<CFSWork> setWork, int steps)
-        {
-            int right = 0, exploits = 0;
-            for (int step = 0; step < steps; step++)
-            {
-                bool exploit = step % 2 == 1;
-                setWork(exploit ? CFSWork.Exploits : CFSWork.Explores);
-                BitArray state = RandomState(6);
-                bool correct = system.DetermineAction(state)[0] == Multiplexer(state);
-                system.ReceiveReward(correct ? 1000 : 0);
-                system.Reset();
-                if (exploit && step >= steps - 1000)
-                {
-                    exploits++;
-                    if (correct) right++;
-                }
-            }
-            return (double)right / exploits;
-        }
-
         /// <summary>
         /// One episode in a corridor of five cells, numbered in binary on three bits, with the
         /// goal at cell 4: action 1 moves right, 0 moves left, and only the goal pays. Returns the

@@ -14,7 +14,7 @@ namespace ClassifierSystems.Tests
             double accuracy = Environments.BestOfThree(() =>
             {
                 XCSClassifierSystem xcs = new XCSClassifierSystem(400, 6, 1);
-                return Environments.MultiplexerAccuracy(xcs, w => xcs.Work = w, 20000);
+                return Example.Program.Train(xcs, w => xcs.Work = w, 20000);
             });
 
             Assert.True(accuracy >= 0.8, "exploit accuracy " + accuracy);
@@ -49,7 +49,7 @@ namespace ClassifierSystems.Tests
             double accuracy = Environments.BestOfThree(() =>
             {
                 ZCSClassifierSystem zcs = new ZCSClassifierSystem(400, 6, 1);
-                return Environments.MultiplexerAccuracy(zcs, w => zcs.Work = w, 20000);
+                return Example.Program.Train(zcs, w => zcs.Work = w, 20000);
             });
 
             // Exploits in the ZCS still picks by roulette over strength, so the bar is lower.
@@ -67,7 +67,7 @@ namespace ClassifierSystems.Tests
                 for (int step = 0; step < 15000; step++)
                 {
                     System.Collections.BitArray state = Environments.RandomState(6);
-                    xcs.ReceiveReward(xcs.DetermineAction(state)[0] == Environments.Multiplexer(state) ? 1000 : 0);
+                    xcs.ReceiveReward(xcs.DetermineAction(state)[0] == Example.Program.Multiplexer(state) ? 1000 : 0);
                     xcs.Reset();
                     subsumed |= xcs.LogLastGAInvocation.Contains(" ! T");
                 }

@@ -56,14 +56,14 @@ namespace ClassifierSystems.Tests
         {
             XCSClassifierSystem xcs = new XCSClassifierSystem(100, 6, 1) { Work = CFSWork.Exploits };
             ZCSClassifierSystem zcs = new ZCSClassifierSystem(100, 6, 1) { Work = CFSWork.Exploits };
-            Environments.MultiplexerAccuracy(xcs, w => { }, 2000);
-            Environments.MultiplexerAccuracy(zcs, w => { }, 2000);
+            Example.Program.Train(xcs, w => { }, 2000);
+            Example.Program.Train(zcs, w => { }, 2000);
             Assert.Equal("", xcs.LogLastGAInvocation);
             Assert.Equal("", zcs.LogLastGAInvocation);
 
             xcs.Work = zcs.Work = CFSWork.Explores;
-            Environments.MultiplexerAccuracy(xcs, w => { }, 2000);
-            Environments.MultiplexerAccuracy(zcs, w => { }, 2000);
+            Example.Program.Train(xcs, w => { }, 2000);
+            Example.Program.Train(zcs, w => { }, 2000);
             Assert.NotEqual("", xcs.LogLastGAInvocation);
             Assert.NotEqual("", zcs.LogLastGAInvocation);
 
@@ -84,8 +84,8 @@ namespace ClassifierSystems.Tests
                 {
                     XCSClassifierSystem xcs = new XCSClassifierSystem(50, 6, 1) { Selection = selection, Elimination = elimination };
                     ZCSClassifierSystem zcs = new ZCSClassifierSystem(50, 6, 1) { Selection = selection, Elimination = elimination, GAFiringRate = 0.9 };
-                    Environments.MultiplexerAccuracy(xcs, w => { }, 1500);
-                    Environments.MultiplexerAccuracy(zcs, w => { }, 1500);
+                    Example.Program.Train(xcs, w => { }, 1500);
+                    Example.Program.Train(zcs, w => { }, 1500);
                     Assert.NotEqual("", xcs.LogLastGAInvocation);
                     Assert.NotEqual("", zcs.LogLastGAInvocation);
                     Assert.InRange(xcs.PopulationSize, 40, 50);
