@@ -611,6 +611,9 @@ namespace ClassifierSystems
                     logLastGAInvocation += ch2.ToString() + " ! T" + '\n';
                 else
                     logLastGAInvocation += ch2.ToString() + " ! F" + '\n';
+
+                // SubsumeGA raises a parent's numerosity directly, so the population is recounted.
+                population.RefreshCounter();
             }
             else
             {
@@ -619,8 +622,6 @@ namespace ClassifierSystems
                 logLastGAInvocation += ch1.ToString() + " ! F" + '\n';
                 logLastGAInvocation += ch2.ToString() + " ! F" + '\n';
             }
-            // SubsumeGA raises a parent's numerosity directly, so the population is recounted.
-            population.RefreshCounter();
 
             XCSClassifier x2;
             // Two deletions follow the two additions. A rule whose last copy left the population
