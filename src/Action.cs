@@ -130,12 +130,14 @@ namespace ClassifierSystems
         }
 
         /// <summary>
-        /// Uses the BitArray reference hash while Equals compares bits, so two equal actions can
-        /// have different hash codes.
+        /// Hashes the bits, as Equals compares them, so equal actions have equal hash codes.
         /// </summary>
         public override int GetHashCode()
         {
-            return action.GetHashCode();
+            int hash = Size;
+            for (int i = 0; i < Size; i++)
+                hash = hash * 31 + (action[i] ? 1 : 0);
+            return hash;
         }
 
         public override bool Equals(object obj)

@@ -74,8 +74,7 @@ namespace ClassifierSystems
         #region Overriden Methods
 
         /// <summary>
-        /// Combines the condition and action hash codes; the action's hash comes from the reference
-        /// of its bit array.
+        /// Combines the condition and action hash codes, so equal classifiers hash alike.
         /// </summary>
         public override int GetHashCode()
         {

@@ -284,9 +284,12 @@ namespace ClassifierSystems
 		/// <returns>The hash code of a condition.</returns>
 		public override int GetHashCode()
 		{
-			// BitArray does not override GetHashCode, so this uses reference identity. Conditions
-			// that are Equal may hash differently, which matters for hashed collections.
-			return condition.GetHashCode() ^ wildcardMask.GetHashCode();
+			// Hashes each position as Equals compares it: a wildcard, or the bit it fixes. Bits
+			// under a wildcard are left out, so equal conditions hash alike.
+			int hash = this.Size;
+			for(int i=0; i<this.Size; ++i)
+				hash = hash * 31 + (this.wildcardMask[i] ? 2 : (this.condition[i] ? 1 : 0));
+			return hash;
 		}
 		
 		/// <summary>

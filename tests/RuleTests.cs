@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -31,6 +32,9 @@ namespace ClassifierSystems.Tests
             // Bits under a wildcard are ignored; the masks must agree.
             Assert.Equal(cond, new Condition(Environments.Bits("110"), Environments.Bits("010")));
             Assert.NotEqual(cond, Rules.Cond("1##"));
+            // Equal conditions hash alike, so hashed collections find a clone or an equal condition.
+            Assert.Equal(cond.GetHashCode(), new Condition(Environments.Bits("110"), Environments.Bits("010")).GetHashCode());
+            Assert.Contains((Condition)cond.Clone(), new HashSet<Condition> { cond });
 
             Assert.True(Rules.Cond("1##").MoreGeneral(cond));
             Assert.False(cond.MoreGeneral(Rules.Cond("1##")));
@@ -76,6 +80,7 @@ namespace ClassifierSystems.Tests
             Assert.Equal(Rules.Act("1100"), act);
             act.Mutate(0.9999999999);
             Assert.Equal("0011", act.ToString());
+            Assert.Contains(Rules.Act("0011"), new HashSet<Action> { act });
 
             Action a = Rules.Act("1111"), b = Rules.Act("0000");
             Assert.True(CrossedAt((a + b).ToString(), "1111", "0000"));
@@ -110,6 +115,7 @@ namespace ClassifierSystems.Tests
             XCSClassifier clone = (XCSClassifier)a.Clone();
             Assert.Equal(a.ToString(), clone.ToString());
             Assert.Equal(9, clone.Experience);
+            Assert.Contains(clone, new HashSet<Classifier> { a });
             clone.Mutate(0.9999999999);
             Assert.Equal("10 : 10", a.ToString().Substring(0, 7));
 
