@@ -622,7 +622,7 @@ namespace ClassifierSystems
                 logLastGAInvocation += ch1.ToString() + " ! F" + '\n';
                 logLastGAInvocation += ch2.ToString() + " ! F" + '\n';
             }
-
+            
             XCSClassifier x2;
             // Two deletions follow the two additions. A rule whose last copy left the population
             // is taken out of every working set.
