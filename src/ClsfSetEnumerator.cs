@@ -4,7 +4,7 @@ using System.Collections;
 namespace ClassifierSystems
 {
     /// <summary>
-    /// [Enumerator] For the XCS classifierStatus set.
+    /// [Enumerator] For the XCS classifier set.
     /// </summary>
     public class ClsfSetEnumerator : IEnumerator
     {
@@ -24,7 +24,7 @@ namespace ClassifierSystems
         }
 
         /// <summary>
-        /// Implements MoveNext method for classifierStatus set enumerator.
+        /// Implements MoveNext method for classifier set enumerator.
         /// </summary>
         /// <returns>True if next position exists and vice versa.</returns>
         public bool MoveNext()

@@ -125,8 +125,8 @@ namespace ClassifierSystems
 					// A wildcard position becomes a fixed random bit. A fixed position has its bit
 					// flipped and becomes a wildcard with probability 0.5.
 					this.condition[i] = ((this.wildcardMask[i]) ? rand.NextDouble() < 0.5 : !this.condition[i]);
-					// This uses the mask value from before the change, since line 422 only reads
-					// it.
+					// This uses the mask value from before the change, since the line above only
+					// reads it.
 					this.wildcardMask[i] = ((this.wildcardMask[i]) ? !this.wildcardMask[i] : (rand.NextDouble() < 0.5));
 				}
 			}

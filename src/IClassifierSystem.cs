@@ -21,7 +21,7 @@ namespace ClassifierSystems
         void ReceiveReward(double reward);
 
         /// <summary>
-        /// Resets the classifierStatus system.
+        /// Resets the classifier system.
         /// </summary>
         void Reset();
     }

@@ -59,8 +59,8 @@ namespace ClassifierSystems
         }
 
         /// <summary>
-        /// Roulette selection over the predictions. Returns null if the list is empty or every
-        /// prediction is zero.
+        /// Roulette selection over the predictions. Returns null if the list is empty; when every
+        /// prediction is zero the first entry is returned.
         /// </summary>
         public Action Select() // roulette wheel selection
         {

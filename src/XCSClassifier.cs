@@ -3,7 +3,7 @@ using System;
 namespace ClassifierSystems
 {
     /// <summary>
-    /// Classifier specified for XCS classifierStatus system.
+    /// Classifier specified for XCS classifier system.
     /// Implements Clone and recombinate methods.
     /// </summary>
     public class XCSClassifier : Classifier, ICloneable
@@ -22,7 +22,7 @@ namespace ClassifierSystems
         private double error;
 
         /// <summary>
-        /// Classifier's fitnessValue. Might be only positive numer >0.
+        /// Classifier's fitness. Might be only positive numer >0.
         /// BUT MIGHT NOT EXISTS A WHEN TRING TO DEVIDE BY IT!
         /// </summary>
         private double fitness;
@@ -33,7 +33,7 @@ namespace ClassifierSystems
         private int experience;
 
         /// <summary>
-        /// Used to define the time when the classifierStatus was last in 
+        /// Used to define the time when the classifier was last in 
         /// a action set.
         /// </summary>
         private int timeStamp;
@@ -151,8 +151,8 @@ namespace ClassifierSystems
         #region Constructors
 
         /// <summary>
-        /// XCSclassifierStatus constructor. Initializations includes CONDITION and
-        /// ACTION classifierStatus and otheer variables. Somes parameters MIGHT be out of bounds!
+        /// XCSClassifier constructor. Initializations includes CONDITION and
+        /// ACTION classifier and otheer variables. Somes parameters MIGHT be out of bounds!
         /// </summary>
         /// <param name="condSize">Length of conditional part.</param>
         /// <param name="actSize">Length of action part.</param>
@@ -180,7 +180,7 @@ namespace ClassifierSystems
         /// XCSClassifier constructor. PArametrized constructor which generates 
         /// XCSClassifier from given params. Somes parameters MIGHT be out of bounds!
         /// </summary>
-        /// <param name="condition">Condition for classifierStatus.</param>
+        /// <param name="condition">Condition for classifier.</param>
         /// <param name="action">Action part.</param>
         /// <param name="payoff">Payoff parameter.Out of range -> 10.</param>
         /// <param name="error">Error parameter.Out of range -> 10.</param>

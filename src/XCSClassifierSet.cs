@@ -42,7 +42,7 @@ public enum CFSWork
 namespace ClassifierSystems
 {
     /// <summary>
-    /// XCS classifierStatus set. 
+    /// XCS classifier set. 
     /// Stores all the stuff that we need.
     /// Provides multiple selection, elimination and other methods.
     /// </summary>
@@ -422,7 +422,7 @@ namespace ClassifierSystems
         /// </summary>
         /// <param name="classifier">Classifier that is voted.</param>
         /// <param name="avgFit">Average fitness.</param>
-        /// <returns>voted classifierStatus.</returns>
+        /// <returns>voted classifier.</returns>
         private double DeletionVote(XCSClassifier classifier, double avgFit)
         {
             // Base vote is action set size estimate plus one, scaled by numerosity. Example:
@@ -468,7 +468,7 @@ namespace ClassifierSystems
         /// <summary>
         /// Returns fittest element of all population.
         /// </summary>
-        /// <returns>classifierStatus with highest fitness</returns>
+        /// <returns>classifier with highest fitness</returns>
         public override Classifier GetFittest()
         {
             // The zero check protects the index 0 read below.
