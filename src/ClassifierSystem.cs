@@ -461,15 +461,15 @@ namespace ClassifierSystems
 
             foreach (ZCSClassifier fier in actionSet)
             {
-                totalBid += beta * fier.Strength * (double)fier.Numerosity;
+                totalBid += beta * fier.Strength * fier.Numerosity;
                 fier.Strength *= (1 - beta);
-                fier.Strength += beta * reward / (double)actionSet.Count;
+                fier.Strength += beta * reward / actionSet.Count;
             }
 
             // The bid is shared equally among the previous action set, discounted by gamma; on the
             // first step that set is empty and the bid is lost.
             foreach (ZCSClassifier fier in prevActSet)
-                fier.Strength += gamma * (totalBid / (double)prevActSet.Count);
+                fier.Strength += gamma * (totalBid / prevActSet.Count);
         }
 
         #endregion

@@ -44,7 +44,7 @@ namespace ClassifierSystems
 				int cnt = 0;
 
 				foreach(Boolean b in this.wildcardMask)
-					if(b != false)
+					if(b)
 						cnt++;
 
 				return cnt;
@@ -139,7 +139,7 @@ namespace ClassifierSystems
 		/// <exception cref="ArgumentNullException">Thrown when argument is null.</exception> 		
 		public void Recombine(Condition cond)
 		{			
-			if(!(cond != null))
+			if(cond == null)
 				throw new ArgumentNullException("Cannot recombine with null!");
 			if(this.Size != cond.Size)
 				throw new ArgumentException("Argument is not compatible for recombination!");
@@ -206,7 +206,7 @@ namespace ClassifierSystems
 		/// <exception cref="ArgumentNullException">Thrown when the argument is null.</exception> 		
 		public void Swap(Condition cond)
 		{
-			if(!(cond != null))
+			if(cond == null)
 				throw new ArgumentNullException("Cannot swap with null!");
 			if(this.Size != cond.Size)
 				throw new ArgumentException("Argument is not compatible for recombination: different size!");
@@ -232,7 +232,7 @@ namespace ClassifierSystems
 		public bool Match(BitArray state)
 		{
 			// A null state or a state of a different length never matches. It does not throw.
-			if(!(state != null && state.Count == Size))
+			if(state == null || state.Count != Size)
 				return false;
 
 			for(int i=0; i<this.Size; ++i)
@@ -252,7 +252,7 @@ namespace ClassifierSystems
 		/// otherwise false.</returns>
 		public bool MoreGeneral(Condition cond)
 		{
-			if(!(cond != null))
+			if(cond == null)
 				throw new ArgumentNullException("Cannot recombine with null!");
 			if(this.Size != cond.Size)
 				throw new ArgumentException("Argument is not compatible for comparison!");

@@ -235,7 +235,7 @@ namespace ClassifierSystems
         {
             // The wheel spans fitness times numerosity per rule, so a rule with numerosity 3 has
             // three times the slice of an equal single rule.
-            double weight = TotalFitness() * ClassifierSet.rand.NextDouble ();
+            double weight = TotalFitness() * rand.NextDouble();
             double localWeight = 0;
             foreach(XCSClassifier cls in classifierSet)
             {

@@ -394,7 +394,7 @@ namespace ClassifierSystems
         {
             BitArray nonMatchActions = new BitArray(actionSize, false);
             for (int i = 0; i < nonMatchActions.Count; i++)
-                nonMatchActions[i] = rand.NextDouble() < 0.5 ? true : false;
+                nonMatchActions[i] = rand.NextDouble() < 0.5;
 
             ArrayList avActions = new ArrayList();
             foreach (Action a in actions)
@@ -502,7 +502,7 @@ namespace ClassifierSystems
             double actSetTotFit = (prevActSet as XCSClassifierSet).TotalFitness();
             foreach (XCSClassifier c in prevActSet)
             {
-                c.Experience = ++c.Experience;
+                c.Experience++;
                 // While experience is below 1/beta, updates use a running average (1/experience).
                 // With beta 0.2 that covers the first 4 updates. After that a fixed rate of beta
                 // is used.

@@ -74,8 +74,7 @@ namespace ClassifierSystems
         /// </summary>
         public object Clone()
         {
-            ZCSClassifier zCFier = new ZCSClassifier(condition,action,strength);
-            return zCFier;
+            return new ZCSClassifier(condition,action,strength);
         }
 
         public override string ToString()
