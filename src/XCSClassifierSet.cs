@@ -358,8 +358,8 @@ namespace ClassifierSystems
                 {
                     // The vote is divided per copy so rules compete on vote per micro-classifier,
                     // while the inner loop still gives one draw per copy.
-                    double delVote=((this.delVote)?(DeletionVote(cls, avgFit) / cls.Numerosity):(1/cls.Fitness));
-                    if (delVote > maxDelVote)
+                    double vote=((this.delVote)?(DeletionVote(cls, avgFit) / cls.Numerosity):(1/cls.Fitness));
+                    if (vote > maxDelVote)
                         for (int i = 0; i < cls.Numerosity; i++)
                             if (rand.NextDouble() < tourProportion)
                             {

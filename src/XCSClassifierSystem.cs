@@ -362,11 +362,11 @@ namespace ClassifierSystems
                     }
                     break;
                 default:
-                    XCSClassifier r = population.Delete() as XCSClassifier;
-                    if (r != null && r.Numerosity == 1 && !population.Contains(r))
+                    XCSClassifier removed = population.Delete() as XCSClassifier;
+                    if (removed != null && removed.Numerosity == 1 && !population.Contains(removed))
                     {
-                        matchSet.Remove(r);
-                        prevActSet.Remove(r);
+                        matchSet.Remove(removed);
+                        prevActSet.Remove(removed);
                     }
                     break;
             }
@@ -392,9 +392,9 @@ namespace ClassifierSystems
         /// </summary>
         private Action AvailableAction(ArrayList actions)
         {
-            BitArray nonMatchActions = new BitArray(actionSize, false);
-            for (int i = 0; i < nonMatchActions.Count; i++)
-                nonMatchActions[i] = rand.NextDouble() < 0.5;
+            BitArray nonMatchAction = new BitArray(actionSize, false);
+            for (int i = 0; i < nonMatchAction.Count; i++)
+                nonMatchAction[i] = rand.NextDouble() < 0.5;
 
             ArrayList avActions = new ArrayList();
             foreach (Action a in actions)
@@ -408,28 +408,28 @@ namespace ClassifierSystems
             for (int i = 0; i < actionSize; i++)
             {
                 possibleActions >>= 1;
-                int aOnes = 0, bOnes = 0;
+                int zeros = 0, ones = 0;
                 foreach (Action a in avActions)
                 {
                     BitArray act = a.ToBitArray();
                     if (act[i])
-                        bOnes++;
+                        ones++;
                     else
-                        aOnes++;
+                        zeros++;
                 }
 
-                if (nonMatchActions[i] && bOnes >= possibleActions)
-                    nonMatchActions[i] = false;
-                else if (!nonMatchActions[i] && aOnes >= possibleActions)
-                    nonMatchActions[i] = true;
+                if (nonMatchAction[i] && ones >= possibleActions)
+                    nonMatchAction[i] = false;
+                else if (!nonMatchAction[i] && zeros >= possibleActions)
+                    nonMatchAction[i] = true;
 
                 ArrayList sharing = new ArrayList();
                 foreach (Action a in avActions)
-                    if (a.ToBitArray()[i] == nonMatchActions[i]) sharing.Add(a);
+                    if (a.ToBitArray()[i] == nonMatchAction[i]) sharing.Add(a);
                 avActions = sharing;
             }
 
-            return new Action(nonMatchActions);
+            return new Action(nonMatchAction);
         }
 
         private void SetPredictionArray()
@@ -623,41 +623,41 @@ namespace ClassifierSystems
                 logLastGAInvocation += ch2.ToString() + " ! F" + '\n';
             }
             
-            XCSClassifier x2;
+            XCSClassifier deleted;
             // Two deletions follow the two additions. A rule whose last copy left the population
             // is taken out of every working set.
             switch (elimination)
             {
                 case Elimination.Tournament:
-                    x2 = population.Delete(tourProportion) as XCSClassifier;
-                    if (x2 != null && x2.Numerosity == 1 && !population.Contains(x2))
+                    deleted = population.Delete(tourProportion) as XCSClassifier;
+                    if (deleted != null && deleted.Numerosity == 1 && !population.Contains(deleted))
                     {
-                        matchSet.Remove(x2);
-                        actionSet.Remove(x2);
-                        prevActSet.Remove(x2);
+                        matchSet.Remove(deleted);
+                        actionSet.Remove(deleted);
+                        prevActSet.Remove(deleted);
                     }
-                    x2 = population.Delete(tourProportion) as XCSClassifier;
-                    if (x2 != null && x2.Numerosity == 1 && !population.Contains(x2))
+                    deleted = population.Delete(tourProportion) as XCSClassifier;
+                    if (deleted != null && deleted.Numerosity == 1 && !population.Contains(deleted))
                     {
-                        matchSet.Remove(x2);
-                        actionSet.Remove(x2);
-                        prevActSet.Remove(x2);
+                        matchSet.Remove(deleted);
+                        actionSet.Remove(deleted);
+                        prevActSet.Remove(deleted);
                     }
                     break;
                 default:
-                    x2 = population.Delete() as XCSClassifier;
-                    if (x2 != null && x2.Numerosity == 1 && !population.Contains(x2))
+                    deleted = population.Delete() as XCSClassifier;
+                    if (deleted != null && deleted.Numerosity == 1 && !population.Contains(deleted))
                     {
-                        matchSet.Remove(x2);
-                        actionSet.Remove(x2);
-                        prevActSet.Remove(x2);
+                        matchSet.Remove(deleted);
+                        actionSet.Remove(deleted);
+                        prevActSet.Remove(deleted);
                     }
-                    x2 = population.Delete() as XCSClassifier;
-                    if (x2 != null && x2.Numerosity == 1 && !population.Contains(x2))
+                    deleted = population.Delete() as XCSClassifier;
+                    if (deleted != null && deleted.Numerosity == 1 && !population.Contains(deleted))
                     {
-                        matchSet.Remove(x2);
-                        actionSet.Remove(x2);
-                        prevActSet.Remove(x2);
+                        matchSet.Remove(deleted);
+                        actionSet.Remove(deleted);
+                        prevActSet.Remove(deleted);
                     }
                     break;
             }
