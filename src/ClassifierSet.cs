@@ -16,9 +16,6 @@ namespace ClassifierSystems
 		/// </summary>
 		protected static Random rand = new Random();
 
-		#endregion
-
-		#region fields
 		/// <summary>
 		/// A set of classifiers.
 		/// </summary>

@@ -49,13 +49,13 @@ namespace ClassifierSystems
             crossoverRate = 0.5;
             mutationRate = 0.005;
             deletionThreshold = 20;
-            (population as XCSClassifierSet).DeletionTreshold = 20;
+            (population as XCSClassifierSet).DeletionTreshold = deletionThreshold;
             subsumptionThreshold = 20;
             gaSubsumption = true;
             actSetSubsumption = false;
             gradientDescent = true;
             deletionVote = true;
-            (population as XCSClassifierSet).DelVote = true;
+            (population as XCSClassifierSet).DelVote = deletionVote;
             explorProbability = 0.0625;
             coveringFactor = 1;
             work = CFSWork.Normal;
